@@ -49,7 +49,8 @@ namespace Honeywell.EventNotification
         EVENT_PBT_TRANSITION,
         EVENT_PBT_RESUME,
         EVENT_PBT_POWERSTATUSCHANGE,
-        EVENT_PBT_POWERINFOCHANGE
+        EVENT_PBT_POWERINFOCHANGE,
+        EVENT_QUIT
     }
 
     /// <summary>

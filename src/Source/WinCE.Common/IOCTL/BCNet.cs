@@ -4,29 +4,6 @@ using System.Runtime.InteropServices;
 namespace Honeywell.EventNotification
 {
     /// <summary>
-    /// EventHandler delegate
-    /// </summary>
-    public delegate void PDTEventHandler(object sender, PDTEventArgs e);
-
-    /// <summary>
-    /// PDTEventType
-    /// </summary>
-    public enum PDTEventType
-    {
-        EVENT_ACPOWER_OFF,
-        EVENT_ACPOWER_ON,
-        EVENT_BACKLIGHT_OFF,
-        EVENT_BACKLIGHT_ON,
-        EVENT_BATTERY_CHANGED,
-        EVENT_CAPSLOCK_OFF,
-        EVENT_CAPSLOCK_ON,
-        EVENT_POWERKEY_PUSHED,
-        EVENT_NUMLOCK_OFF,
-        EVENT_NUMLOCK_ON,
-        EVENT_QUIT
-    }//end of PDTEventType
-
-    /// <summary>
     /// Define PDT Event list
     /// </summary>
     public class PDTEventList
@@ -86,7 +63,7 @@ namespace Honeywell.EventNotification
     /// <summary>
     /// EventThread class
     /// </summary>
-    class EventThread
+    public class EventThread
     {
         private const int WAIT_OBJECT_0 = 0; 
 

@@ -1,0 +1,4 @@
+using System.Runtime.InteropServices;
+
+// .NET CF marshals every string and char[] as UTF-16, as these DllImports expect
+[module: DefaultCharSet(CharSet.Unicode)]

@@ -1,0 +1,177 @@
+/*
+ * Stand-in for Windows CE's coredll.dll, the host that every DllImport("coredll") of
+ * WinCE.Common calls on a Honeywell handheld. Not the real thing: it keeps named events
+ * in this process so that the library's code can run off Windows CE.
+ * Strings are UTF-16 (uint16_t), BOOL is a 32-bit int, handles are pointer-sized.
+ */
+#include <errno.h>
+#include <pthread.h>
+#include <stdint.h>
+#include <stdlib.h>
+#include <string.h>
+#include <time.h>
+
+typedef int BOOL;
+typedef uint16_t WCHAR;
+typedef void *HANDLE;
+
+#define WAIT_TIMEOUT 0x102
+#define WAIT_FAILED 0xFFFFFFFFu
+#define INFINITE 0xFFFFFFFFu
+#define MAX_OBJECTS 256
+
+enum { FREE, EVENT };
+
+struct object {
+    int kind, refs, manual, signalled;
+    unsigned long pulsed; /* pulse_count at this event's last pulse */
+    char *name;
+};
+
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+static pthread_cond_t changed = PTHREAD_COND_INITIALIZER;
+static struct object objects[MAX_OBJECTS];
+static unsigned long pulse_count;
+
+/* UTF-16 to a new UTF-8 string; NULL stays NULL */
+static char *to_utf8(const WCHAR *s)
+{
+    size_t n = 0, i;
+    char *out, *p;
+    if (!s)
+        return NULL;
+    while (s[n])
+        n++;
+    out = p = malloc(3 * n + 1);
+    for (i = 0; i < n; i++) {
+        unsigned c = s[i];
+        if (c >= 0xD800 && c < 0xDC00 && i + 1 < n) {
+            c = 0x10000 + ((c - 0xD800) << 10) + (s[++i] - 0xDC00);
+            *p++ = 0xF0 | c >> 18;
+            *p++ = 0x80 | (c >> 12 & 0x3F);
+        } else if (c >= 0x800)
+            *p++ = 0xE0 | c >> 12;
+        else if (c >= 0x80)
+            *p++ = 0xC0 | c >> 6;
+        if (c >= 0x800)
+            *p++ = 0x80 | (c >> 6 & 0x3F);
+        *p++ = c < 0x80 ? c : (0x80 | (c & 0x3F));
+    }
+    *p = 0;
+    return out;
+}
+
+static struct object *object_of(HANDLE h, int kind)
+{
+    intptr_t i = (intptr_t)h - 1;
+    if (i < 0 || i >= MAX_OBJECTS || objects[i].kind == FREE)
+        return NULL;
+    return kind == FREE || objects[i].kind == kind ? &objects[i] : NULL;
+}
+
+/* a free object of this kind, as its handle, taken in turn so that a closed handle isn't soon reused; 0 when all are taken */
+static HANDLE new_object(int kind)
+{
+    static int last;
+    int n, i;
+    for (n = 0; n < MAX_OBJECTS; n++)
+        if (objects[i = (last + n + 1) % MAX_OBJECTS].kind == FREE) {
+            last = i;
+            memset(&objects[i], 0, sizeof objects[i]);
+            objects[i].kind = kind;
+            objects[i].refs = 1;
+            return (HANDLE)(intptr_t)(i + 1);
+        }
+    return 0;
+}
+
+HANDLE CreateEventW(void *attrs, BOOL manualReset, BOOL initialState, const WCHAR *name)
+{
+    char *utf8 = to_utf8(name);
+    HANDLE h = 0;
+    int i;
+    pthread_mutex_lock(&lock);
+    for (i = 0; utf8 && i < MAX_OBJECTS && !h; i++)
+        if (objects[i].kind == EVENT && objects[i].name && !strcmp(objects[i].name, utf8)) {
+            objects[i].refs++;
+            h = (HANDLE)(intptr_t)(i + 1);
+        }
+    if (h)
+        free(utf8);
+    else if ((h = new_object(EVENT))) {
+        struct object *e = object_of(h, EVENT);
+        e->manual = manualReset;
+        e->signalled = initialState;
+        e->name = utf8;
+    }
+    pthread_mutex_unlock(&lock);
+    return h;
+}
+
+BOOL EventModify(HANDLE h, int op)
+{
+    struct object *e;
+    pthread_mutex_lock(&lock);
+    if ((e = object_of(h, EVENT))) {
+        if (op == 1)
+            e->pulsed = ++pulse_count;
+        e->signalled = op == 3;
+        pthread_cond_broadcast(&changed);
+    }
+    pthread_mutex_unlock(&lock);
+    return e != NULL;
+}
+
+uint32_t WaitForMultipleObjects(uint32_t n, HANDLE *handles, BOOL waitAll, uint32_t ms)
+{
+    unsigned long since;
+    struct timespec deadline;
+    uint32_t i, result = WAIT_TIMEOUT;
+    int timedout = 0;
+    clock_gettime(CLOCK_REALTIME, &deadline);
+    deadline.tv_sec += ms / 1000 + (deadline.tv_nsec + ms % 1000 * 1000000L) / 1000000000L;
+    deadline.tv_nsec = (deadline.tv_nsec + ms % 1000 * 1000000L) % 1000000000L;
+    pthread_mutex_lock(&lock);
+    since = pulse_count;
+    for (;;) {
+        for (i = 0; i < n; i++) {
+            struct object *e = object_of(handles[i], EVENT);
+            if (waitAll || !e) {
+                result = WAIT_FAILED;
+                break;
+            }
+            if (e->signalled || e->pulsed > since) {
+                if (!e->manual)
+                    e->signalled = 0;
+                result = i;
+                break;
+            }
+        }
+        if (i < n || timedout || ms == 0)
+            break;
+        if (ms == INFINITE)
+            pthread_cond_wait(&changed, &lock);
+        else
+            timedout = pthread_cond_timedwait(&changed, &lock, &deadline) == ETIMEDOUT;
+    }
+    pthread_mutex_unlock(&lock);
+    return result;
+}
+
+uint32_t WaitForSingleObject(HANDLE h, uint32_t ms)
+{
+    return WaitForMultipleObjects(1, &h, 0, ms);
+}
+
+BOOL CloseHandle(HANDLE h)
+{
+    struct object *o;
+    pthread_mutex_lock(&lock);
+    if ((o = object_of(h, FREE)) && --o->refs <= 0) {
+        free(o->name);
+        o->kind = FREE;
+        pthread_cond_broadcast(&changed);
+    }
+    pthread_mutex_unlock(&lock);
+    return o != NULL;
+}
