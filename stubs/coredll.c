@@ -1,12 +1,17 @@
 /*
  * Stand-in for Windows CE's coredll.dll, the host that every DllImport("coredll") of
  * WinCE.Common calls on a Honeywell handheld. Not the real thing: it keeps named events
- * in this process so that the library's code can run off Windows CE.
+ * in this process, and reads what the device holds from a text file (device.txt beside
+ * this library, or the file that COREDLL_DEVICE names) so that the library's code can run
+ * off Windows CE.
  * Strings are UTF-16 (uint16_t), BOOL is a 32-bit int, handles are pointer-sized.
  */
+#define _GNU_SOURCE
+#include <dlfcn.h>
 #include <errno.h>
 #include <pthread.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
@@ -19,8 +24,9 @@ typedef void *HANDLE;
 #define WAIT_FAILED 0xFFFFFFFFu
 #define INFINITE 0xFFFFFFFFu
 #define MAX_OBJECTS 256
+#define MAX_ENTRIES 64
 
-enum { FREE, EVENT };
+enum { FREE, EVENT, PORT };
 
 struct object {
     int kind, refs, manual, signalled;
@@ -32,6 +38,43 @@ static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t changed = PTHREAD_COND_INITIALIZER;
 static struct object objects[MAX_OBJECTS];
 static unsigned long pulse_count;
+
+/* the device, from its file */
+static int loaded, n_ioctls, n_ports;
+static struct { uint32_t code; char *value; } ioctls[MAX_ENTRIES];
+static char *ports[MAX_ENTRIES];
+
+static void load_device(void)
+{
+    const char *path = getenv("COREDLL_DEVICE");
+    char beside[4096], word[32], *line = NULL, *rest, *end;
+    size_t size = 0;
+    Dl_info self;
+    FILE *f;
+    if (loaded++)
+        return;
+    if (!path && dladdr((void *)load_device, &self)) {
+        snprintf(beside, sizeof beside - 16, "%s", self.dli_fname);
+        strcpy(strrchr(beside, '/') ? strrchr(beside, '/') + 1 : beside, "device.txt");
+        path = beside;
+    }
+    if (!(f = fopen(path, "r")))
+        return;
+    while (getline(&line, &size, f) > 0) {
+        int at = 0;
+        line[strcspn(line, "\r\n")] = 0;
+        if (line[0] == '#' || sscanf(line, "%31s %n", word, &at) < 1)
+            continue;
+        rest = line + at;
+        if (!strcmp(word, "ioctl") && n_ioctls < MAX_ENTRIES) {
+            ioctls[n_ioctls].code = strtoul(rest, &end, 0);
+            ioctls[n_ioctls++].value = strdup(end + strspn(end, " \t"));
+        } else if (!strcmp(word, "port") && n_ports < MAX_ENTRIES)
+            ports[n_ports++] = strdup(rest);
+    }
+    free(line);
+    fclose(f);
+}
 
 /* UTF-16 to a new UTF-8 string; NULL stays NULL */
 static char *to_utf8(const WCHAR *s)
@@ -58,6 +101,30 @@ static char *to_utf8(const WCHAR *s)
         *p++ = c < 0x80 ? c : (0x80 | (c & 0x3F));
     }
     *p = 0;
+    return out;
+}
+
+/* UTF-8 to a new UTF-16 string with its NUL; count gets its length in chars, NUL included */
+static WCHAR *to_utf16(const char *s, int *count)
+{
+    const unsigned char *p = (const unsigned char *)s;
+    WCHAR *out = malloc(2 * (strlen(s) + 1)), *q = out;
+    while (*p) {
+        unsigned c = *p++;
+        int more = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : c >= 0xC0 ? 1 : 0;
+        if (more)
+            c &= 0x3F >> more;
+        while (more-- > 0 && (*p & 0xC0) == 0x80)
+            c = c << 6 | (*p++ & 0x3F);
+        if (c >= 0x10000) {
+            c -= 0x10000;
+            *q++ = 0xD800 | c >> 10;
+            c = 0xDC00 | (c & 0x3FF);
+        }
+        *q++ = c;
+    }
+    *q++ = 0;
+    *count = q - out;
     return out;
 }
 
@@ -174,4 +241,57 @@ BOOL CloseHandle(HANDLE h)
     }
     pthread_mutex_unlock(&lock);
     return o != NULL;
+}
+
+BOOL KernelIoControl(uint32_t code, void *in, uint32_t inSize, void *out, uint32_t outSize, uint32_t *returned)
+{
+    int i, n;
+    char *end;
+    WCHAR *text;
+    pthread_mutex_lock(&lock);
+    load_device();
+    *returned = 0;
+    for (i = 0; i < n_ioctls && ioctls[i].code != code; i++)
+        ;
+    if (i < n_ioctls) {
+        int32_t number = strtol(ioctls[i].value, &end, 10);
+        if (outSize == 4 && *ioctls[i].value && !*end) {
+            memcpy(out, &number, 4);
+            *returned = 4;
+        } else {
+            text = to_utf16(ioctls[i].value, &n);
+            *returned = 2u * n < outSize ? 2u * n : outSize;
+            memcpy(out, text, *returned);
+            free(text);
+        }
+    }
+    pthread_mutex_unlock(&lock);
+    return i < n_ioctls;
+}
+
+HANDLE CreateFileW(const WCHAR *name, uint32_t access, uint32_t share, void *attrs,
+                   uint32_t disposition, uint32_t flags, HANDLE template)
+{
+    char *utf8 = to_utf8(name);
+    HANDLE h = 0;
+    int i;
+    pthread_mutex_lock(&lock);
+    load_device();
+    for (i = 0; i < n_ports && utf8 && strcmp(ports[i], utf8); i++)
+        ;
+    if (i < n_ports)
+        h = new_object(PORT);
+    pthread_mutex_unlock(&lock);
+    free(utf8);
+    return h ? h : (HANDLE)-1;
+}
+
+BOOL DeviceIoControl(HANDLE h, uint32_t code, void *in, uint32_t inSize, void *out, uint32_t outSize,
+                     uint32_t *returned, void *overlapped)
+{
+    BOOL ok;
+    pthread_mutex_lock(&lock);
+    ok = object_of(h, PORT) && (code == 17 || code == 18);
+    pthread_mutex_unlock(&lock);
+    return ok;
 }
