@@ -10,6 +10,7 @@
 #include <dlfcn.h>
 #include <errno.h>
 #include <pthread.h>
+#include <spawn.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -42,7 +43,11 @@ static unsigned long pulse_count;
 /* the device, from its file */
 static int loaded, n_ioctls, n_ports;
 static struct { uint32_t code; char *value; } ioctls[MAX_ENTRIES];
-static char *ports[MAX_ENTRIES];
+static char *ports[MAX_ENTRIES], *oeminfo, *platform;
+static int workarea[4], has_workarea;
+static struct window { intptr_t id, parent; char *class, *title; int visible, topmost, cx, cy; } windows[MAX_ENTRIES];
+static int n_windows;
+static intptr_t foreground;
 
 static void load_device(void)
 {
@@ -71,6 +76,23 @@ static void load_device(void)
             ioctls[n_ioctls++].value = strdup(end + strspn(end, " \t"));
         } else if (!strcmp(word, "port") && n_ports < MAX_ENTRIES)
             ports[n_ports++] = strdup(rest);
+        else if (!strcmp(word, "oeminfo"))
+            oeminfo = strdup(rest);
+        else if (!strcmp(word, "platform"))
+            platform = strdup(rest);
+        else if (!strcmp(word, "workarea"))
+            has_workarea = sscanf(rest, "%d %d %d %d", &workarea[0], &workarea[1], &workarea[2], &workarea[3]) == 4;
+        else if (!strcmp(word, "window") && n_windows < MAX_ENTRIES) {
+            struct window *w = &windows[n_windows];
+            char class[256];
+            at = 0;
+            if (sscanf(rest, "%ld %ld %255s %n", &w->id, &w->parent, class, &at) == 3) {
+                w->class = strdup(class);
+                w->title = strdup(at ? rest + at : "");
+                w->visible = 1;
+                n_windows++;
+            }
+        }
     }
     free(line);
     fclose(f);
@@ -126,6 +148,30 @@ static WCHAR *to_utf16(const char *s, int *count)
     *q++ = 0;
     *count = q - out;
     return out;
+}
+
+/* text with its NUL into buf, at most len chars; its length */
+static int copy_text(WCHAR *buf, int len, const char *s)
+{
+    int n;
+    WCHAR *text;
+    if (len <= 0)
+        return 0;
+    text = to_utf16(s ? s : "", &n);
+    n = n < len ? n : len;
+    memcpy(buf, text, 2 * n);
+    buf[n - 1] = 0;
+    free(text);
+    return n - 1;
+}
+
+static struct window *window_of(intptr_t h)
+{
+    int i;
+    for (i = 0; i < n_windows; i++)
+        if (h && windows[i].id == h)
+            return &windows[i];
+    return NULL;
 }
 
 static struct object *object_of(HANDLE h, int kind)
@@ -293,5 +339,151 @@ BOOL DeviceIoControl(HANDLE h, uint32_t code, void *in, uint32_t inSize, void *o
     pthread_mutex_lock(&lock);
     ok = object_of(h, PORT) && (code == 17 || code == 18);
     pthread_mutex_unlock(&lock);
+    return ok;
+}
+
+intptr_t FindWindow(const WCHAR *class, const WCHAR *title)
+{
+    char *c = to_utf8(class), *t = to_utf8(title);
+    intptr_t h = 0;
+    int i;
+    pthread_mutex_lock(&lock);
+    load_device();
+    for (i = 0; i < n_windows && !h; i++)
+        if (!windows[i].parent && (!c || !strcmp(c, windows[i].class)) && (!t || !strcmp(t, windows[i].title)))
+            h = windows[i].id;
+    pthread_mutex_unlock(&lock);
+    free(c);
+    free(t);
+    return h;
+}
+
+intptr_t GetWindow(intptr_t h, int cmd)
+{
+    intptr_t found = 0;
+    struct window *w;
+    int i = 0;
+    pthread_mutex_lock(&lock);
+    load_device();
+    if (cmd == 2 && (w = window_of(h)))
+        for (i = w - windows + 1; i < n_windows && windows[i].parent != w->parent; i++)
+            ;
+    else if (cmd == 5)
+        for (i = 0; i < n_windows && windows[i].parent != h; i++)
+            ;
+    else
+        i = n_windows;
+    if (i < n_windows)
+        found = windows[i].id;
+    pthread_mutex_unlock(&lock);
+    return found;
+}
+
+static int window_text(intptr_t h, WCHAR *buf, int len, int class)
+{
+    struct window *w;
+    int n;
+    pthread_mutex_lock(&lock);
+    load_device();
+    w = window_of(h);
+    n = copy_text(buf, len, !w ? "" : class ? w->class : w->title);
+    pthread_mutex_unlock(&lock);
+    return n;
+}
+
+int GetWindowText(intptr_t h, WCHAR *buf, int len)
+{
+    return window_text(h, buf, len, 0);
+}
+
+int GetClassName(intptr_t h, WCHAR *buf, int len)
+{
+    return window_text(h, buf, len, 1);
+}
+
+BOOL ShowWindow(intptr_t h, int cmd)
+{
+    struct window *w;
+    BOOL was = 0;
+    pthread_mutex_lock(&lock);
+    load_device();
+    if ((w = window_of(h))) {
+        was = w->visible;
+        w->visible = cmd != 0;
+    }
+    pthread_mutex_unlock(&lock);
+    return was;
+}
+
+int SetWindowPos(intptr_t h, int insertAfter, int x, int y, int cx, int cy, uint32_t flags)
+{
+    struct window *w;
+    pthread_mutex_lock(&lock);
+    load_device();
+    if ((w = window_of(h))) {
+        w->cx = cx;
+        w->cy = cy;
+        if (insertAfter == -1 || insertAfter == -2)
+            w->topmost = insertAfter == -1;
+        if (flags & 0x40)
+            w->visible = 1;
+    }
+    pthread_mutex_unlock(&lock);
+    return w != NULL;
+}
+
+BOOL SetForegroundWindow(intptr_t h)
+{
+    BOOL ok;
+    pthread_mutex_lock(&lock);
+    load_device();
+    if ((ok = window_of(h) != NULL))
+        foreground = h;
+    pthread_mutex_unlock(&lock);
+    return ok;
+}
+
+intptr_t GetForegroundWindow(void)
+{
+    intptr_t h;
+    pthread_mutex_lock(&lock);
+    h = foreground;
+    pthread_mutex_unlock(&lock);
+    return h;
+}
+
+BOOL SystemParametersInfoW(int action, int param, void *pv, int winIni)
+{
+    BOOL ok = 1;
+    pthread_mutex_lock(&lock);
+    load_device();
+    if ((action == 258 && oeminfo) || (action == 257 && platform))
+        copy_text(pv, param, action == 258 ? oeminfo : platform);
+    else if (action == 48 && has_workarea)
+        memcpy(pv, workarea, sizeof workarea);
+    else if (action == 47)
+        has_workarea = (memcpy(workarea, pv, sizeof workarea), 1);
+    else
+        ok = 0;
+    pthread_mutex_unlock(&lock);
+    return ok;
+}
+
+struct process_info { HANDLE process, thread; int32_t pid, tid; };
+
+int CreateProcess(const WCHAR *image, const WCHAR *cmdLine, void *pa, void *ta, int inherit, int flags,
+                  void *env, void *dir, void *si, struct process_info *pi)
+{
+    extern char **environ;
+    char *file = to_utf8(image), *args = to_utf8(cmdLine), *argv[64] = { file }, *arg, *next;
+    int argc = 1, ok;
+    pid_t pid;
+    for (arg = args ? strtok_r(args, " ", &next) : NULL; arg && argc < 63; arg = strtok_r(NULL, " ", &next))
+        argv[argc++] = arg;
+    ok = file && posix_spawnp(&pid, file, NULL, NULL, argv, environ) == 0;
+    if (ok)
+        pi->pid = pid;
+    free(file);
+    free(args);
     return ok;
 }

@@ -54,6 +54,7 @@ namespace Honeywell.DataCollection.WinCE.Common
 
         #region Structures
 
+        [StructLayout(LayoutKind.Sequential)]
         internal class Rect : IDisposable
         {
             //public properties

@@ -21,6 +21,7 @@ namespace Honeywell.DataCollection.WinCE.Common
 
         #region Enumerators
 
+        [StructLayout(LayoutKind.Sequential)]
         private class ProcessInfo
         {
             public IntPtr hProcess;
