@@ -37,12 +37,9 @@ public class EventThreadTests : IDisposable
         Assert.Equal("POWERKEY_PUSHED", first.message);
     }
 
-    // the next event after any further power key pulses of Start
     PDTEventType Next()
     {
-        PDTEventData e;
-        do Assert.True(raised.TryTake(out e, 5000));
-        while (e.type == PDTEventType.EVENT_POWERKEY_PUSHED);
+        Assert.True(raised.TryTake(out PDTEventData e, 5000));
         return e.type;
     }
 
