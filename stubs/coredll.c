@@ -241,9 +241,11 @@ uint32_t WaitForMultipleObjects(uint32_t n, HANDLE *handles, BOOL waitAll, uint3
     struct timespec deadline;
     uint32_t i, result = WAIT_TIMEOUT;
     int timedout = 0;
+    long nsec;
     clock_gettime(CLOCK_REALTIME, &deadline);
-    deadline.tv_sec += ms / 1000 + (deadline.tv_nsec + ms % 1000 * 1000000L) / 1000000000L;
-    deadline.tv_nsec = (deadline.tv_nsec + ms % 1000 * 1000000L) % 1000000000L;
+    nsec = deadline.tv_nsec + ms % 1000 * 1000000L;
+    deadline.tv_sec += ms / 1000 + nsec / 1000000000L;
+    deadline.tv_nsec = nsec % 1000000000L;
     pthread_mutex_lock(&lock);
     since = pulse_count;
     for (;;) {
@@ -461,8 +463,10 @@ BOOL SystemParametersInfoW(int action, int param, void *pv, int winIni)
         copy_text(pv, param, action == 258 ? oeminfo : platform);
     else if (action == 48 && has_workarea)
         memcpy(pv, workarea, sizeof workarea);
-    else if (action == 47)
-        has_workarea = (memcpy(workarea, pv, sizeof workarea), 1);
+    else if (action == 47) {
+        memcpy(workarea, pv, sizeof workarea);
+        has_workarea = 1;
+    }
     else
         ok = 0;
     pthread_mutex_unlock(&lock);
