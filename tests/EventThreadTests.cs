@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Threading;
 using Honeywell.EventNotification;
 using Honeywell.PDTDevice;
@@ -92,5 +93,19 @@ public class EventThreadTests : IDisposable
         // a stop event still held or still set would end the new monitor at once
         Start(events);
         Stop(events);
+    }
+
+    [Fact]
+    public void StopRightAfterStartEndsTheThread()
+    {
+        // the new thread may not have begun: try it a few times
+        var events = new EventThread(new PDTEventList(true));
+        for (int i = 0; i < 100; i++)
+        {
+            events.StartEventMonitor();
+            events.StopEventMonitor();
+            var thread = (Thread)typeof(EventThread).GetField("bkgThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(events);
+            Assert.True(thread.Join(5000));
+        }
     }
 }

@@ -169,6 +169,8 @@ namespace Honeywell.EventNotification
             if (!bRunning)
             {
                 bRunning = true;
+                // the stop event exists before the thread starts, so a stop that comes first still reaches it
+                hStopThreadNotifyEvent = CreateEventW(IntPtr.Zero, true, false, "StopThreadNotifyEvent");
                 bkgThread = new System.Threading.Thread(new System.Threading.ThreadStart(MonitorEvents));
                 bkgThread.Start();
             }
@@ -184,7 +186,6 @@ namespace Honeywell.EventNotification
         {
 
             //create all the event handles we need to 
-            hStopThreadNotifyEvent = CreateEventW(IntPtr.Zero, true, false, "StopThreadNotifyEvent");
             hPowerKeyNotifyEvent = CreateEventW(IntPtr.Zero, true, false, "PowerKeyNotifyEvent");
             hAcLineStatusOnEvent = CreateEventW(IntPtr.Zero, true, false, "BackLightAcLineStatusOnEvent");
             hAcLineStatusOffEvent = CreateEventW(IntPtr.Zero, true, false, "BackLightAcLineStatusOffEvent");
