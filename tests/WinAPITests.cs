@@ -1,14 +1,29 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Honeywell.DataCollection.WinCE.Common;
 using Xunit;
 
 public class WinAPITests
 {
-    // the device is read once a process: run alone, this assembly answers IsValidDevice() on the device COREDLL_DEVICE names
-    static void Main() => Console.Write(WinAPI.IsValidDevice());
+    // the device is read once a process: run alone, this assembly answers IsValidDevice(), or GetWindowHandle(CLASS, TITLE), on the device COREDLL_DEVICE names
+    static void Main(string[] args) => Console.Write(args.Length == 0 ? (object)WinAPI.IsValidDevice() : WinAPI.GetWindowHandle(args[0], args[1]));
+
+    static string RunOn(string[] device, string args)
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllLines(file, device);
+        var start = new ProcessStartInfo("mono", "\"" + typeof(WinAPITests).Assembly.Location + "\" " + args) { UseShellExecute = false, RedirectStandardOutput = true };
+        start.EnvironmentVariables["COREDLL_DEVICE"] = file;
+        using (var child = Process.Start(start))
+        {
+            string answer = child.StandardOutput.ReadToEnd();
+            File.Delete(file);
+            return answer;
+        }
+    }
 
     [Fact]
     public void CreateProcessStartsProgramWithItsArguments()
@@ -54,14 +69,14 @@ public class WinAPITests
     [InlineData("Symbol Technologies", false)]
     public void IsValidDeviceForMaker(string oemInfo, bool valid)
     {
-        string device = Path.GetTempFileName();
-        File.WriteAllText(device, "oeminfo " + oemInfo + "\n");
-        var start = new ProcessStartInfo("mono", "\"" + typeof(WinAPITests).Assembly.Location + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
-        start.EnvironmentVariables["COREDLL_DEVICE"] = device;
-        using (var child = Process.Start(start))
-        {
-            Assert.Equal(valid.ToString(), child.StandardOutput.ReadToEnd());
-        }
-        File.Delete(device);
+        Assert.Equal(valid.ToString(), RunOn(new[] { "oeminfo " + oemInfo }, ""));
+    }
+
+    [Fact]
+    public void GetWindowHandleFindsNothingAmongManyWindows()
+    {
+        // more windows than the search visits: none of the class
+        string[] device = Enumerable.Range(1, 60).Select(i => "window " + i + " 0 Form Window " + i).ToArray();
+        Assert.Equal("0", RunOn(device, WinAPI.NET_CLASSNAME + " Printer"));
     }
 }

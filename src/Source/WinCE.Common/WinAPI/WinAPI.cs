@@ -227,7 +227,7 @@ namespace Honeywell.DataCollection.WinCE.Common
                 }
                 hwndMain = WinAPI.GetWindow(hwndMain, WinAPI.GetWindowEnum.GW_HWNDNEXT);
             }
-            return hwndMain;
+            return IntPtr.Zero;
         }
 
         public static bool IsAlreadyRunning(string windowName)
