@@ -98,14 +98,14 @@ public class EventThreadTests : IDisposable
     [Fact]
     public void StopRightAfterStartEndsTheThread()
     {
-        // the new thread may not have begun: try it a few times
+        // the new thread may not have begun: try it many times
         var events = new EventThread(new PDTEventList(true));
+        FieldInfo bkgThread = typeof(EventThread).GetField("bkgThread", BindingFlags.NonPublic | BindingFlags.Instance);
         for (int i = 0; i < 100; i++)
         {
             events.StartEventMonitor();
             events.StopEventMonitor();
-            var thread = (Thread)typeof(EventThread).GetField("bkgThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(events);
-            Assert.True(thread.Join(5000));
+            Assert.True(((Thread)bkgThread.GetValue(events)).Join(5000));
         }
     }
 }

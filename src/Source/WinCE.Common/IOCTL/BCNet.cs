@@ -185,7 +185,7 @@ namespace Honeywell.EventNotification
         public void MonitorEvents()
         {
 
-            //create all the event handles we need to 
+            //create the other event handles we need (StartEventMonitor creates the stop event)
             hPowerKeyNotifyEvent = CreateEventW(IntPtr.Zero, true, false, "PowerKeyNotifyEvent");
             hAcLineStatusOnEvent = CreateEventW(IntPtr.Zero, true, false, "BackLightAcLineStatusOnEvent");
             hAcLineStatusOffEvent = CreateEventW(IntPtr.Zero, true, false, "BackLightAcLineStatusOffEvent");
