@@ -16,6 +16,8 @@ namespace Honeywell.DataCollection.WinCE.Common
         public const int WM_HOTKEY = 0x0312;
 
         public const int GPTR = 0x0040;
+
+        private const int SPI_GETOEMINFO = 0x0102;
        
         #endregion
 
@@ -33,8 +35,8 @@ namespace Honeywell.DataCollection.WinCE.Common
             {
                 hProcess = System.IntPtr.Zero;
                 hThread = System.IntPtr.Zero;
-                dwProcessId = (int)0;
-                dwThreadId = (int)0;
+                dwProcessId = 0;
+                dwThreadId = 0;
             }
         }
 
@@ -154,10 +156,9 @@ namespace Honeywell.DataCollection.WinCE.Common
         {
             bool bResult = false;
             ProcessInfo pi = new ProcessInfo();
-            System.IntPtr n_Zero = System.IntPtr.Zero;
 
-            int result = CreateProcess(exeName, cmdLine, n_Zero, n_Zero, 0, 0, n_Zero,
-                n_Zero, n_Zero, pi);
+            int result = CreateProcess(exeName, cmdLine, IntPtr.Zero, IntPtr.Zero, 0, 0, IntPtr.Zero,
+                IntPtr.Zero, IntPtr.Zero, pi);
             if (result != 0)
                 bResult = true;
 
@@ -208,7 +209,6 @@ namespace Honeywell.DataCollection.WinCE.Common
             while (n <= 100);
 
             // if fail then try to find with class name
-            hwndMain = IntPtr.Zero;
             hwndMain = WinAPI.GetWindow(IntPtr.Zero, WinAPI.GetWindowEnum.GW_CHILD);
             while (n++ < 100)
             {
@@ -233,7 +233,7 @@ namespace Honeywell.DataCollection.WinCE.Common
         public static bool IsAlreadyRunning(string windowName)
         {
             IntPtr prevHandle = WinAPI.FindWindow(WinAPI.NET_CLASSNAME, windowName);
-            if (!prevHandle.Equals(new IntPtr(0)))
+            if (!prevHandle.Equals(IntPtr.Zero))
             {
                 WinAPI.SetForegroundWindow(prevHandle);
                 return true;
@@ -245,17 +245,17 @@ namespace Honeywell.DataCollection.WinCE.Common
         public static bool IsValidDevice()
         {
             char[] p = new char[1024];
-            SystemParametersInfoW(WM_CHAR, p.Length, p, 0);
-            string regm30 = new string(p);
-            regm30 = regm30.Substring(0, regm30.IndexOf('\0'));
+            SystemParametersInfoW(SPI_GETOEMINFO, p.Length, p, 0);
+            string oemInfo = new string(p);
+            oemInfo = oemInfo.Substring(0, oemInfo.IndexOf('\0'));
 
-            if (regm30.StartsWith("LANLETIX") || regm30.StartsWith("Hand Held Products"))
+            if (oemInfo.StartsWith("LANLETIX") || oemInfo.StartsWith("Hand Held Products"))
                 return true;
 
-            if (regm30 == "HANDHELD PRODUCTS")
+            if (oemInfo == "HANDHELD PRODUCTS")
                 return true;
 
-            if (regm30 == "Honeywell")
+            if (oemInfo == "Honeywell")
                 return true;
 
             return false;
