@@ -29,7 +29,7 @@ namespace Honeywell.DataCollection.WinCE.Common
 
         #region Enumerators
 
-        //enumerator for WndowZOrder
+        //enumerator for WindowZOrder
         public enum WindowZOrder
         {
             NotTopMost = -2,
@@ -282,8 +282,7 @@ namespace Honeywell.DataCollection.WinCE.Common
             bool result = false;
 
             //define hWnd
-            IntPtr hwndTaskBarWindow = IntPtr.Zero;
-            hwndTaskBarWindow = FindWindow("HHTaskBar", null);
+            IntPtr hwndTaskBarWindow = FindWindow("HHTaskBar", null);
 
             //action based on state			
             switch (state)
@@ -294,7 +293,7 @@ namespace Honeywell.DataCollection.WinCE.Common
                     if (result)
                     {
                         // we are in this method so it must be a windows application 
-                        UpadateWorkArea(false);
+                        UpdateWorkArea(false);
                     }
                     break;
 
@@ -304,16 +303,16 @@ namespace Honeywell.DataCollection.WinCE.Common
                     if (!result)
                     {
                         // we are in this method so it must be a windows application 
-                        UpadateWorkArea(true);
+                        UpdateWorkArea(true);
                     }
                     break;
             }
         }
         #endregion
 
-        #region Iternal Methods
+        #region Internal Methods
 
-        internal void UpadateWorkArea(bool bShowTaskbar)
+        internal void UpdateWorkArea(bool bShowTaskbar)
         {
             try
             {
