@@ -209,14 +209,14 @@ namespace Honeywell.EventNotification
             PDTEventType type = PDTEventType.EVENT_BACKLIGHT_OFF;
 
 
-            IntPtr[] list;
+            IntPtr[] handles;
             int retVal;
             while (bRunning)
             {
                 msg = "";
 
                 //this list cant be constant because of the state of the datavalues, switching therefore needs to happen
-                list = new IntPtr[] {
+                handles = new IntPtr[] {
                     hStopThreadNotifyEvent,
                     hPowerKeyNotifyEvent,
                     bAcLineStatus ? hAcLineStatusOffEvent : hAcLineStatusOnEvent,
@@ -226,7 +226,7 @@ namespace Honeywell.EventNotification
                     bCapsLockOn ? hCapsLockOffNotifyEvent : hCapsLockOnNotifyEvent
                 };
 
-                retVal = WaitForMultipleObjects(list.Length, list, false, UInt32.MaxValue);
+                retVal = WaitForMultipleObjects(handles.Length, handles, false, UInt32.MaxValue);
                 switch (retVal)
                 {
                     case WAIT_OBJECT_0:         // quitting the program
@@ -322,11 +322,7 @@ namespace Honeywell.EventNotification
                 {
                     if (pdtEventHandler != null)
                     {
-                        var eventData = new PDTEventData(type, msg);
-
-                        var EventArgs = new PDTEventArgs(eventData);
-
-                        pdtEventHandler(this, EventArgs);
+                        pdtEventHandler(this, new PDTEventArgs(new PDTEventData(type, msg)));
                     }
                 }
             }//end of while loop
